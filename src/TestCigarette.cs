@@ -52,11 +52,8 @@ internal sealed class TestCigarette
             }
             return;
         }
-        if (prop == null)
-        {
-            PrepareProp(hand, Camera.main, logger);
+        if (prop == null && !PrepareProp(hand, Camera.main, logger))
             return;
-        }
         // The character may have a new hand bone; reattaching also recomputes the rest pose used
         // by the mouth animation.
         if (prop.transform.parent != hand)
