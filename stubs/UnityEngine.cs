@@ -455,22 +455,37 @@ namespace UnityEngine
         public static Shader? Find(string name) => available.Find(shader => shader.name == name);
     }
 
+    // Nothing is rendered here, so what a material is given is not kept.
     public sealed class Material : Object
     {
-        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
-
         public Material(Shader shader) => this.shader = shader;
 
         public Shader shader { get; }
         public int renderQueue { get; set; }
 
-        public void SetColor(string name, Color value) => properties[name] = value;
-        public void SetFloat(string name, float value) => properties[name] = value;
-        public void SetTexture(string name, Texture2D value) => properties[name] = value;
-        public void SetOverrideTag(string tag, string value) => properties[tag] = value;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public void SetColor(string name, Color value)
+        {
+        }
+
+        public void SetFloat(string name, float value)
+        {
+        }
+
+        public void SetTexture(string name, Texture2D value)
+        {
+        }
+
+        public void SetOverrideTag(string tag, string value)
+        {
+        }
+
+        public void EnableKeyword(string keyword)
+        {
+        }
+
+        public void DisableKeyword(string keyword)
+        {
+        }
     }
 
     public enum TextureFormat
@@ -490,18 +505,20 @@ namespace UnityEngine
         Bilinear
     }
 
+    // Nothing is rendered here, so the pixels are not kept.
     public sealed class Texture2D : Object
     {
-        private Color32[] pixels;
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => pixels = new Color32[width * height];
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+        }
 
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; }
 
-        public void SetPixels32(Color32[] colors) => pixels = colors.ToArray();
+        public void SetPixels32(Color32[] colors)
+        {
+        }
 
-        // There is no GPU copy to upload to.
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }
