@@ -43,7 +43,6 @@ public sealed class Host
     public Character OtherCharacter { get; }
     public GameObject? LocalCigarette => ShownCigarette(LocalCharacter);
     public GameObject? OtherCigarette => ShownCigarette(OtherCharacter);
-    public Vector3 LocalMouth => LocalCharacter.transform.Find("Torso/Head/Face/Mouth Card")!.position;
     public object? PublishedState => LocalPlayer.CustomProperties.TryGetValue(StateKey, out object? state) ? state : null;
 
     public static void Main()
@@ -103,9 +102,11 @@ public sealed class Host
     {
         GameObject? local = LocalCigarette;
         return "Status: local cigarette " + (local == null ? "hidden" : "shown at " + local.transform.position.ToString("F3"))
-            + " | mouth at " + LocalMouth.ToString("F3") + " | published state " + (PublishedState ?? "none")
+            + " | mouth at " + Mouth(LocalCharacter).ToString("F3") + " | published state " + (PublishedState ?? "none")
             + " | other hand: " + (OtherCigarette == null ? "no cigarette" : "cigarette");
     }
+
+    public static Vector3 Mouth(Character character) => character.transform.Find("Torso/Head/Face/Mouth Card")!.position;
 
     // The plug-in parents its prop to Hand_R under this name; a hidden one counts as none.
     private static GameObject? ShownCigarette(Character character)

@@ -34,7 +34,7 @@ public sealed class LocalCigaretteTests : HostTest
 
         Host.Run("F8");
         Assert.Contains("F8: Cigarette reached the mouth.", Log);
-        Assert.True(Distance(Host.LocalCigarette.transform.position, Host.LocalMouth) < 0.1f);
+        Assert.True(Distance(Host.LocalCigarette.transform.position, Example.Host.Mouth(Host.LocalCharacter)) < 0.1f);
         Host.Run("F8");
         Assert.Contains("F8: Cigarette back in the hand.", Log);
         Assert.True(Distance(Host.LocalCigarette.transform.position, atHand) < 1e-4f);

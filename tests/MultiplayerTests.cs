@@ -25,8 +25,7 @@ public sealed class MultiplayerTests : HostTest
         Assert.Equal(LocalState | 1, Host.PublishedState);
 
         Host.Run("peer mouth");
-        Vector3 otherMouth = Host.OtherCharacter.transform.Find("Torso/Head/Face/Mouth Card")!.position;
-        Assert.True(Distance(Host.OtherCigarette.transform.position, otherMouth) < 0.1f);
+        Assert.True(Distance(Host.OtherCigarette.transform.position, Host.Mouth(Host.OtherCharacter)) < 0.1f);
         Host.Run("peer hand");
         Assert.True(Distance(Host.OtherCigarette.transform.position, otherAtHand) < 1e-4f);
         Host.Run("peer off");
@@ -43,6 +42,7 @@ public sealed class MultiplayerTests : HostTest
 
         Host.OtherPlayer.IsInactive = false;
         Host.Run("peer hand");
+        Assert.NotNull(Host.OtherCigarette);
         PhotonNetwork.CurrentRoom!.Players.Remove(Host.OtherPlayer);
         Host.RunSecond();
         Assert.Null(Host.OtherCigarette);
