@@ -138,7 +138,7 @@ internal sealed class TestCigarette
             mesh.SetTriangles(triangles, submesh, false);
 
             Material material = new(shader);
-            material.SetColor("_BaseColor", QualitySettings.activeColorSpace == ColorSpace.Linear ? color : color.gamma);
+            material.SetColor("_BaseColor", color);
             materials[submesh] = material;
         }
         mesh.RecalculateNormals();

@@ -303,10 +303,6 @@ namespace UnityEngine
         }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        // Linear to sRGB by the sRGB transfer function; alpha stays as it is.
-        public Color gamma => new Color(ToGamma(r), ToGamma(g), ToGamma(b), a);
-
-        private static float ToGamma(float c) => c <= 0.0031308f ? 12.92f * c : 1.055f * MathF.Pow(c, 1f / 2.4f) - 0.055f;
     }
 
     public struct Color32
@@ -359,17 +355,6 @@ namespace UnityEngine
         public Vector3 center { get; }
         public Vector3 extents { get; }
         public Vector3 max => center + extents;
-    }
-
-    public enum ColorSpace
-    {
-        Gamma,
-        Linear
-    }
-
-    public static class QualitySettings
-    {
-        public static ColorSpace activeColorSpace { get; set; } = ColorSpace.Linear;
     }
 
     public sealed class Mesh : Object
