@@ -259,7 +259,7 @@ internal sealed class TestCigarette
         emitter.SetActive(false);
         // Same layer so cameras cull the smoke like the cigarette.
         emitter.layer = prop!.layer;
-        emitter.transform.SetParent(prop!.transform, false);
+        emitter.transform.SetParent(prop.transform, false);
         Bounds bounds = cigaretteMesh!.bounds;
         // The lit tip is the model's +Y end.
         emitter.transform.localPosition = new Vector3(bounds.center.x, bounds.max.y, bounds.center.z);
@@ -407,8 +407,8 @@ internal sealed class TestCigarette
                 return;
             }
             mouth = head.Find("Face/Mouth Card");
-            Transform? marker = head.Find("HeadMesh");
-            headRenderer = marker != null ? marker.GetComponent<Renderer>() : null;
+            Transform? headMesh = head.Find("HeadMesh");
+            headRenderer = headMesh != null ? headMesh.GetComponent<Renderer>() : null;
             Vector3 playerForward = player != null ? player.transform.forward : head.forward;
             // The head's forward axis may point opposite the character's front.
             faceSign = Vector3.Dot(head.forward, playerForward) < 0f ? -1f : 1f;
@@ -445,14 +445,14 @@ internal sealed class TestCigarette
         if (headRenderer != null)
         {
             Bounds headBounds = headRenderer.localBounds;
-            Transform marker = headRenderer.transform;
+            Transform headMesh = headRenderer.transform;
             // Pushes the origin just past the front of the head mesh's box (plus 0.012 margin);
             // Max keeps it from ever being pulled backward.
-            float center = Vector3.Dot(marker.TransformPoint(headBounds.center) - origin, headForward);
-            // Projection of the marker's axis-aligned box onto the normal.
-            float radius = Mathf.Abs(Vector3.Dot(marker.TransformVector(Vector3.right * headBounds.extents.x), headForward))
-                         + Mathf.Abs(Vector3.Dot(marker.TransformVector(Vector3.up * headBounds.extents.y), headForward))
-                         + Mathf.Abs(Vector3.Dot(marker.TransformVector(Vector3.forward * headBounds.extents.z), headForward));
+            float center = Vector3.Dot(headMesh.TransformPoint(headBounds.center) - origin, headForward);
+            // Projection of the head mesh's axis-aligned box onto the normal.
+            float radius = Mathf.Abs(Vector3.Dot(headMesh.TransformVector(Vector3.right * headBounds.extents.x), headForward))
+                         + Mathf.Abs(Vector3.Dot(headMesh.TransformVector(Vector3.up * headBounds.extents.y), headForward))
+                         + Mathf.Abs(Vector3.Dot(headMesh.TransformVector(Vector3.forward * headBounds.extents.z), headForward));
             origin += headForward * Mathf.Max(0f, center + radius + 0.012f);
         }
         else
@@ -470,8 +470,8 @@ internal sealed class TestCigarette
         float eased = Mathf.SmoothStep(0f, 1f, progress);
         // Hand-local target: the mouth point plus localScale.y (0.705) along the aimed prop axis,
         // so the pivot sits that far out from the face.
-        Vector3 tipOffset = hand.InverseTransformPoint(origin) + endLocalRotation * Vector3.up * propTransform.localScale.y;
-        propTransform.localPosition = Vector3.Lerp(handPosition, tipOffset, eased);
+        Vector3 endLocalPosition = hand.InverseTransformPoint(origin) + endLocalRotation * Vector3.up * propTransform.localScale.y;
+        propTransform.localPosition = Vector3.Lerp(handPosition, endLocalPosition, eased);
         propTransform.localRotation = Quaternion.Slerp(handRotation, endLocalRotation, eased);
         // MoveTowards lands exactly on its target, so each message is logged only on the frame an
         // end is reached.
