@@ -227,14 +227,14 @@ namespace SmokingMod
                     Transform hand = SmokingModRightHandCheck.Find(character.transform, null, "", out _);
                     if (hand == null)
                         continue;
-                    TestCigarette item = new TestCigarette();
-                    if (!item.ShowRemote(hand, logger))
+                    TestCigarette cigarette = new TestCigarette();
+                    if (!cigarette.ShowRemote(hand, logger))
                     {
-                        item.Dispose();
+                        cigarette.Dispose();
                         continue;
                     }
-                    item.BindSmoke(config);
-                    prop = new RemoteProp(character, item);
+                    cigarette.BindSmoke(config);
+                    prop = new RemoteProp(character, cigarette);
                     props.Add(actor, prop);
                 }
                 visibleActors.Add(actor);
